@@ -111,12 +111,13 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
         {
             sabotage = SabotageManager.Instance.GetCurrentSabotage();
             intensified = SabotageManager.Instance.IsIntensified();
+            StartSabotageEffects();
         }
     }
 
     /// <summary>
-    /// OnEnable runs before Start, so on first enable sabotage is still None and no effect starts
-    /// until the object is enabled again.
+    /// OnEnable runs before Start, so the first effect is started in Start once the sabotage is
+    /// known; this restarts it whenever the object is enabled again.
     /// </summary>
     private void OnEnable()
     {

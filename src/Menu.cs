@@ -16,6 +16,9 @@ public class Menu : MonoBehaviour
     public Slider loadingSlider;
     public Text loadingText;
 
+    [Header("Настройки")]
+    public GameObject settingsPanel;
+
     private void Start()
     {
         // Скрываем все экраны
@@ -94,6 +97,7 @@ public class Menu : MonoBehaviour
 
     public void SettingsGame()
     {
+        if (settingsPanel != null) settingsPanel.SetActive(!settingsPanel.activeSelf);
     }
 
     public void ExitGame()
