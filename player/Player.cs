@@ -138,7 +138,7 @@ public class Player
     // ---------- what the player sees ----------
 
     static string Display(GameObject go) =>
-        go.name == "label" && go.transform.parent != null ? go.transform.parent.name + "/label" : go.name;
+        (go.name == "label" || go.name == "fill") && go.transform.parent != null ? go.transform.parent.name + "/" + go.name : go.name;
 
     static string Format(float f) => f.ToString("0.##", Invariant);
 

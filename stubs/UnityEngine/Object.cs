@@ -101,11 +101,12 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
+        /// <summary>Depth first; children switched off themselves are skipped, whatever their parents' state.</summary>
         public T GetComponentInChildren<T>()
         {
             if (GetComponent(typeof(T)) is Component own) return (T)(object)own;
             foreach (Transform child in transform.children)
-                if (child.gameObject.activeInHierarchy && child.gameObject.GetComponentInChildren<T>() is T found && found != null)
+                if (child.gameObject.activeSelf && child.gameObject.GetComponentInChildren<T>() is T found && found != null)
                     return found;
             return default;
         }
