@@ -71,7 +71,7 @@ public class Player
                 }
                 return true;
             case "axis":
-                Engine.SetAxis(words[1], Number(words[2]));
+                Engine.SetAxis(string.Join(" ", words.Skip(1).Take(words.Length - 2)), Number(words[words.Length - 1]));
                 return true;
             case "mouse":
                 Engine.SetMouseButton(int.Parse(words[1], Invariant), words[2] == "down");
@@ -79,6 +79,11 @@ public class Player
             case "load":
                 UnityEngine.SceneManagement.SceneManager.LoadScene(words[1]);
                 return true;
+        }
+        if (!new[] { "click", "type", "draw", "slider", "dropdown", "show" }.Contains(words[0]))
+        {
+            output.WriteLine($"unknown command: {words[0]}");
+            return false;
         }
         GameObject go = Find(words[1]);
         if (go == null)
@@ -90,7 +95,7 @@ public class Player
         {
             case "click":
                 if (go.GetComponent<Button>() is Button button) button.OnPointerClick(new PointerEventData());
-                else go.SendMessage("OnMouseDown");
+                else if (go.activeInHierarchy) go.SendMessage("OnMouseDown");
                 return true;
             case "type":
                 string rest = line.Substring(line.IndexOf(words[1], 5, StringComparison.Ordinal) + words[1].Length);
@@ -109,8 +114,7 @@ public class Player
                 Show(go);
                 return false;
         }
-        output.WriteLine($"unknown command: {words[0]}");
-        return false;
+        return true;
     }
 
     /// <summary>The object of that name, a shown one first.</summary>
