@@ -48,10 +48,15 @@ public class Player
         {
             if (!Command(words, line.Trim())) return !Engine.QuitRequested;
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
         {
             output.WriteLine($"cannot read: {line.Trim()}");
             return true;
+        }
+        catch (Exception e)
+        {
+            // As in the engine, a script's exception is logged and the game goes on.
+            output.WriteLine($"Error: {e.Message}");
         }
         if (!Engine.QuitRequested) Engine.RunFrame();
         Report();
@@ -99,16 +104,16 @@ public class Player
                 return true;
             case "type":
                 string rest = line.Substring(line.IndexOf(words[1], 5, StringComparison.Ordinal) + words[1].Length);
-                go.GetComponent<TMP_InputField>().text = rest.Length > 0 ? rest.Substring(1) : "";
+                Need<TMP_InputField>(go).text = rest.Length > 0 ? rest.Substring(1) : "";
                 return true;
             case "draw":
                 Draw(go, words.Skip(2).Select(Point).ToList());
                 return true;
             case "slider":
-                go.GetComponent<Slider>().value = Number(words[2]);
+                Need<Slider>(go).value = Number(words[2]);
                 return true;
             case "dropdown":
-                go.GetComponent<TMP_Dropdown>().value = int.Parse(words[2], Invariant);
+                Need<TMP_Dropdown>(go).value = int.Parse(words[2], Invariant);
                 return true;
             case "show":
                 Show(go);
@@ -120,6 +125,9 @@ public class Player
     /// <summary>The object of that name, a shown one first.</summary>
     public static GameObject Find(string name) =>
         Engine.Objects.Where(o => o.name == name).OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+
+    static T Need<T>(GameObject go) where T : Component =>
+        go.GetComponent<T>() ?? throw new InvalidOperationException($"{go.name} has no {typeof(T).Name}");
 
     static float Number(string word) => float.Parse(word, Invariant);
 
