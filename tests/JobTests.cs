@@ -11,7 +11,7 @@ public class JobTests
     public void TheAppointmentRunsFromTheNameToTheDiagnosis()
     {
         var session = new Session("game");
-        string output = session.ToCards(year: "");
+        string output = session.ToCards(year: null);
         Assert.Contains("doctorText: \"Понятно.\"", output);
         Assert.Contains("doctorText: \"Действительно.\"", output);
         session.ChooseCards(4, 6, 10, 1, 5);

@@ -54,7 +54,6 @@ public class RulesTests
     [InlineData("Владислав Геннадьевич", 15)]
     [InlineData("Владимир Геннадьевич", 35)]
     [InlineData(" Владислав Геннадьевич", 35)]
-    [InlineData("", 35)]
     public void TheDoctorsNameIsRightOnlyExactly(string name, int disintegration)
     {
         var traits = NewTraits();

@@ -50,8 +50,10 @@ public class Session
 
     // ---------- the appointment, step by step ----------
 
+    /// <summary>A year of null leaves the question unanswered until its timer runs out.</summary>
     public string ToCards(string year = "1991") => Run("wait 30", "type nameInputField Иван", "click nameSubmitButton",
-        "wait 5", "click yesButton", "wait 5", "type timedInputField " + year, "click timedSubmitButton", "wait 4",
+        "wait 5", "click yesButton", "wait 5", year == null ? "wait 10" : "type timedInputField " + year,
+        year == null ? "wait 0.5" : "click timedSubmitButton", "wait 4",
         "type timedInputField Август", "click timedSubmitButton", "wait 20");
 
     public string ChooseCards(params int[] cards) =>
