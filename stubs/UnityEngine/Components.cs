@@ -1,6 +1,5 @@
 // A stand-in for the Unity engine: colliders, audio, animator, cameras, textures, gizmos and attributes.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -31,13 +30,11 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { if (clip != null) Engine.Play(clip.name); }
     }
 
+    /// <summary>Plays no animation: triggers and parameters are taken and nothing moves.</summary>
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        public int triggerCount { get; private set; }
-        public void SetTrigger(string name) => triggerCount++;
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
+        public void SetTrigger(string name) { }
+        public void SetBool(string name, bool value) { }
     }
 
     public class Camera : Behaviour { }
