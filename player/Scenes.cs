@@ -94,16 +94,12 @@ public static class Scenes
         flow.doctorCommentText = Label("doctorCommentText", flow.doctorCommentPanel.transform);
 
         flow.doctorNamePanel = Panel("doctorNamePanel", canvas);
-        flow.doctorNameButtons = new Button[4];
-        for (int i = 0; i < 4; i++)
-            flow.doctorNameButtons[i] = NewButton($"doctorNameButtons[{i}]", flow.doctorNamePanel.transform, "");
+        flow.doctorNameButtons = NewButtons("doctorNameButtons", 4, flow.doctorNamePanel.transform, i => "");
         flow.doctorNameTimerSlider = NewSlider("doctorNameTimerSlider", flow.doctorNamePanel.transform);
 
         flow.cardTestPanel = Panel("cardTestPanel", canvas);
         var cards = flow.cardTestPanel.AddComponent<CardSelectionUI>();
-        cards.cardButtons = new Button[15];
-        for (int i = 0; i < 15; i++)
-            cards.cardButtons[i] = NewButton($"cardButtons[{i}]", flow.cardTestPanel.transform, $"{i + 1}");
+        cards.cardButtons = NewButtons("cardButtons", 15, flow.cardTestPanel.transform, i => $"{i + 1}");
         cards.confirmButton = NewButton("confirmButton", flow.cardTestPanel.transform, "Подтвердить");
         cards.selectionCounter = Label("selectionCounter", flow.cardTestPanel.transform);
 
@@ -121,9 +117,7 @@ public static class Scenes
         inkblots.emptyCardObject = Obj("emptyCardObject");
         inkblots.emptyCardObject.SetActive(false);
         inkblots.answersPanel = Panel("answersPanel", flow.rorschachTestPanel.transform);
-        inkblots.answerButtons = new Button[6];
-        for (int i = 0; i < 6; i++)
-            inkblots.answerButtons[i] = NewButton($"answerButtons[{i}]", inkblots.answersPanel.transform, "");
+        inkblots.answerButtons = NewButtons("answerButtons", 6, inkblots.answersPanel.transform, i => "");
         inkblots.progressText = Label("progressText", flow.rorschachTestPanel.transform);
 
         flow.clockTestPanel = Panel("clockTestPanel", canvas);
@@ -220,6 +214,15 @@ public static class Scenes
         button.gameObject.AddComponent<Image>();
         Label("label", button.transform, text);
         return button;
+    }
+
+    /// <summary>An array field's buttons, each named after the field with its index.</summary>
+    static Button[] NewButtons(string field, int count, Transform parent, System.Func<int, string> text)
+    {
+        var buttons = new Button[count];
+        for (int i = 0; i < count; i++)
+            buttons[i] = NewButton($"{field}[{i}]", parent, text(i));
+        return buttons;
     }
 
     static Slider NewSlider(string name, Transform parent)
