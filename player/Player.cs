@@ -224,7 +224,7 @@ public class Player
         }
         seen = now;
 
-        string camera = Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<CinemachineCamera>())
+        string camera = now.Where(o => o.Value.visible).Select(o => o.Key.GetComponent<CinemachineCamera>())
             .Where(c => c != null).OrderByDescending(c => c.Priority).FirstOrDefault()?.name;
         if (camera != liveCamera && camera != null) output.WriteLine($"live camera: {camera}");
         liveCamera = camera;
