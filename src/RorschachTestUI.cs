@@ -203,11 +203,11 @@ public class RorschachTestUI : MonoBehaviour
                 obsessiveClicks[btn] = 0;
         }
 
-        // One click in five lands on a different answer, shifted 1 to 3 places with wrap-around.
-        // With 4 buttons, index 2 shifted by 3 becomes 1.
+        // One click in five lands on another of the card's answers, shifted 1 to 3 places with
+        // wrap-around. With 4 options, index 2 shifted by 3 becomes 1.
         if (sabotage == SabotageType.Predator && Random.value < 0.2f)
         {
-            int newIndex = (answerIndex + Random.Range(1, 4)) % answerButtons.Length;
+            int newIndex = (answerIndex + Random.Range(1, 4)) % manager.rorschachImages[currentIndex].options.Length;
             answerIndex = newIndex;
         }
 

@@ -96,10 +96,11 @@ public class SabotageManager : MonoBehaviour
         if (PsychTraitsManager.Instance != null)
             PsychTraitsManager.Instance.isSuppressed = true;
 
-        // The active effect must be captured before DisableAllEffects, because that call clears
-        // activeEffectObject to null.
+        // DisableAllEffects clears activeEffectObject, so it is put back for the restore below and
+        // for a later suppression; a sabotage activated meanwhile replaces it.
         GameObject previousEffect = activeEffectObject;
         DisableAllEffects();
+        activeEffectObject = previousEffect;
         // This wait uses scaled time, so a time scale of zero keeps the effects hidden
         // indefinitely.
         yield return new WaitForSeconds(duration);
@@ -108,8 +109,8 @@ public class SabotageManager : MonoBehaviour
             PsychTraitsManager.Instance.isSuppressed = false;
 
         // Возвращаем последний эффект
-        if (previousEffect != null)
-            previousEffect.SetActive(true);
+        if (activeEffectObject != null)
+            activeEffectObject.SetActive(true);
     }
 
     private void ApplyScreenEffect()

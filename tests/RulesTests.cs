@@ -193,6 +193,18 @@ public class RulesTests
     }
 
     [Fact]
+    public void PredatorMovesAnAnswerOnlyAmongTheCardsOwn()
+    {
+        var session = UnderSabotage(PsychTrait.Predator, "rorschachTestPanel");
+        PsychTraitsManager.RorschachAnswer[] options = Session.Traits.rorschachImages[0].options[..3];
+        Session.Traits.rorschachImages[0].options = options;
+        session.Run("wait 3.2");
+        Random.InitState(16);  // the click is moved, by two places
+        session.Run("click answerButtons[2]", "wait 0.5");
+        Assert.Contains("Карточка 1: " + options[1].answerText, Session.Traits.GetFullReport());
+    }
+
+    [Fact]
     public void PhantomHoldsTheAnswerForASecond()
     {
         var session = UnderSabotage(PsychTrait.Phantom, "rorschachTestPanel");
@@ -249,7 +261,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void SuppressionHidesTheEffectForAWhileOnlyOnce()
+    public void SuppressionHidesTheCurrentEffectForAWhileAndIgnoresAnOverlap()
     {
         var session = UnderSabotage(PsychTrait.Predator, "rorschachTestPanel");
         GameObject effect = Session.Find("predatorEffect");
@@ -259,5 +271,16 @@ public class RulesTests
         session.Run("wait 2");
         Assert.True(effect.activeSelf);
         Assert.False(Session.Traits.isSuppressed);
+
+        SabotageManager.Instance.SuppressSabotage(2f);
+        Assert.False(effect.activeSelf);
+        session.Run("wait 2");
+        Assert.True(effect.activeSelf);
+
+        SabotageManager.Instance.SuppressSabotage(2f);
+        SabotageManager.Instance.ActivateSabotage(new List<PsychTrait> { PsychTrait.Phantom });
+        session.Run("wait 2");
+        Assert.False(effect.activeSelf);
+        Assert.True(Session.Find("phantomEffect").activeSelf);
     }
 }
