@@ -132,6 +132,11 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
         StopSabotageEffects();
     }
 
+    private void OnDestroy()
+    {
+        if (texture != null) Destroy(texture);
+    }
+
     private void StartSabotageEffects()
     {
         // Stops any running effect first so two effects never run together.

@@ -88,6 +88,7 @@ public class GameFlowManager : MonoBehaviour
     private bool test2Completed;
     private bool test3Completed;
     private bool penTaken;
+    private Coroutine commentCoroutine;
 
     private void Awake()
     {
@@ -356,9 +357,10 @@ public class GameFlowManager : MonoBehaviour
 
     public void ShowDoctorComment(string message)
     {
-        // Calls are not cancelled by later ones, so an earlier comment's timer can hide a newer
-        // comment before its 2.5 seconds are up.
-        StartCoroutine(ShowCommentCoroutine(message));
+        // A later call cancels the earlier comment's timer, so it cannot hide the newer comment
+        // before its 2.5 seconds are up.
+        if (commentCoroutine != null) StopCoroutine(commentCoroutine);
+        commentCoroutine = StartCoroutine(ShowCommentCoroutine(message));
     }
 
     private IEnumerator ShowCommentCoroutine(string message)
