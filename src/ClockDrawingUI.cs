@@ -98,12 +98,12 @@ public class ClockDrawingUI : MonoBehaviour
         float hourAngle = drawingCanvas.HourHandAngle;
         float minuteAngle = drawingCanvas.MinuteHandAngle;
 
-        // Минутная стрелка не проверяется
-        float minuteError = 0f;
+        // Расстановка цифр не проверяется
+        float digitScatter = 0f;
 
         // Angles are in degrees clockwise from twelve o'clock, in the range 0 to 360.
         PsychTraitsManager.Instance.EvaluateClockDrawing(
-            circleDeviation, minuteError, hourAngle, minuteAngle,
+            circleDeviation, digitScatter, hourAngle, minuteAngle,
             targetHour, targetMinute,
             circleAttemptsUsed, circleDiameterPercent);
 

@@ -53,8 +53,8 @@ public class SabotageManager : MonoBehaviour
 
         // Random.Range with int bounds excludes the maximum, so for three dominant traits the
         // index is 0, 1 or 2.
-        PsychTrait selsected = dominantTraits[Random.Range(0, dominantTraits.Count)];
-        currentSabotage = TraitToSabotage(selsected);
+        PsychTrait selectedTrait = dominantTraits[Random.Range(0, dominantTraits.Count)];
+        currentSabotage = TraitToSabotage(selectedTrait);
         // Each new activation starts unintensified, even if an earlier sabotage had been
         // intensified.
         intensified = false;
