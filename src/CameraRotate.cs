@@ -37,7 +37,6 @@ public class CameraRotate : MonoBehaviour
         currentPitch = Mathf.Clamp(currentPitch, pitchMin, pitchMax);
 
         // Применяем новый поворот
-        Quaternion targetRotation = Quaternion.Euler(currentPitch, currentYaw, 0f);
-        transform.rotation = targetRotation;
+        transform.rotation = Quaternion.Euler(currentPitch, currentYaw, 0f);
     }
 }

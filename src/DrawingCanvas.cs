@@ -349,8 +349,7 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
         }
         else
         {
-            Vector2 endPoint = GetLocalPoint(eventData.position);
-            lineEnd = endPoint;
+            lineEnd = GetLocalPoint(eventData.position);
 
             if (hasLineStart)
             {

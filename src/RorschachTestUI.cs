@@ -207,8 +207,7 @@ public class RorschachTestUI : MonoBehaviour
         // wrap-around. With 4 options, index 2 shifted by 3 becomes 1.
         if (sabotage == SabotageType.Predator && Random.value < 0.2f)
         {
-            int newIndex = (answerIndex + Random.Range(1, 4)) % manager.rorschachImages[currentIndex].options.Length;
-            answerIndex = newIndex;
+            answerIndex = (answerIndex + Random.Range(1, 4)) % manager.rorschachImages[currentIndex].options.Length;
         }
 
         StartCoroutine(DelayedAnswer(answerIndex));
