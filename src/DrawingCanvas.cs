@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using System;
 
 /// <summary>
 /// Paints strokes into its own texture and measures the circle's roundness and the angles of both
@@ -165,7 +164,7 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
     {
         while (true)
         {
-            yield return new WaitForSeconds(UnityEngine.Random.Range(1f, 3f));
+            yield return new WaitForSeconds(Random.Range(1f, 3f));
             AddRandomNoise(intensified ? 25 : 10);
         }
     }
@@ -174,7 +173,7 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
     {
         while (true)
         {
-            yield return new WaitForSeconds(UnityEngine.Random.Range(2f, 4f));
+            yield return new WaitForSeconds(Random.Range(2f, 4f));
             DrawRandomForeignLine();
         }
     }
@@ -187,8 +186,8 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
     {
         for (int i = 0; i < pixels; i++)
         {
-            int x = UnityEngine.Random.Range(0, canvasWidth);
-            int y = UnityEngine.Random.Range(0, canvasHeight);
+            int x = Random.Range(0, canvasWidth);
+            int y = Random.Range(0, canvasHeight);
             texture.SetPixel(x, y, brushColor);
         }
         texture.Apply();
@@ -200,8 +199,8 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
     /// </summary>
     private void DrawRandomForeignLine()
     {
-        Vector2 a = new Vector2(UnityEngine.Random.Range(0, canvasWidth), UnityEngine.Random.Range(0, canvasHeight));
-        Vector2 b = new Vector2(UnityEngine.Random.Range(0, canvasWidth), UnityEngine.Random.Range(0, canvasHeight));
+        Vector2 a = new Vector2(Random.Range(0, canvasWidth), Random.Range(0, canvasHeight));
+        Vector2 b = new Vector2(Random.Range(0, canvasWidth), Random.Range(0, canvasHeight));
         DrawLine(a, b);
     }
 
@@ -269,8 +268,8 @@ public class DrawingCanvas : MonoBehaviour, IPointerDownHandler, IDragHandler, I
             // Random jitter of up to ±1.5 px per axis, or ±3 px when intensified, on every drag
             // event.
             localPoint += new Vector2(
-                UnityEngine.Random.Range(-1f, 1f) * (intensified ? 3f : 1.5f),
-                UnityEngine.Random.Range(-1f, 1f) * (intensified ? 3f : 1.5f)
+                Random.Range(-1f, 1f) * (intensified ? 3f : 1.5f),
+                Random.Range(-1f, 1f) * (intensified ? 3f : 1.5f)
             );
         }
 
