@@ -28,13 +28,13 @@ public class PsychTraitsManager : MonoBehaviour
     private int lastTargetHour = 11;
     private int lastTargetMinute = 10;
 
-    // ========== ОСНОВНЫЕ ВОПРОСЫ (из ТЗ) ==========
+    // ========== ОСНОВНЫЕ ВОПРОСЫ ==========
     public string PlayerName = "";
     public bool? SomethingBothers = null;      // «Беспокоит ли что-то?»
-    public string YearAnswer = "";             // «В каком году родился?»
-    public string MonthAnswer = "";            // «В каком месяце вы родились?»
+    public string YearAnswer = "";             // «Вы знаете какой сейчас год?»
+    public string MonthAnswer = "";            // «А какой сейчас месяц?»
     public string PlayerFeeling = "";           // «Как вы себя чувствуете?»
-    public string RememberedDoctorName = "";   // «Что вы запомнили после осмотра?»
+    public string RememberedDoctorName = "";   // «Вы, надеюсь, запомнили, как меня зовут?»
 
     // Проверки правильности — настраивайте под ваш сценарий
     public bool YearCorrect => YearAnswer.Trim() == "1991";
@@ -154,10 +154,10 @@ public class PsychTraitsManager : MonoBehaviour
         isSuppressed = false;
     }
 
-    // ========== ОБРАБОТКА ВОПРОСОВ ИЗ ТЗ ==========
+    // ========== ОБРАБОТКА ВОПРОСОВ ==========
 
     /// <summary>
-    /// Вызвать после ответов на год рождения и месяц.
+    /// Вызвать после ответов на год и месяц.
     /// Ошибка — Разрыв +10 за каждый неправильный ответ.
     /// </summary>
     public void ProcessMemoryAnswers()
@@ -170,7 +170,7 @@ public class PsychTraitsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Вызвать после ответа на «Что вы запомнили после осмотра?»
+    /// Вызвать после ответа на «Вы, надеюсь, запомнили, как меня зовут?»
     /// Правильно — Разрыв -5; Неправильно — Разрыв +15.
     /// </summary>
     public void ProcessFinalQuestions()
