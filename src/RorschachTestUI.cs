@@ -56,7 +56,7 @@ public class RorschachTestUI : MonoBehaviour
     private Coroutine showButtonsCoroutine;
     private SabotageType sabotage;
     private bool intensified;
-    private List<Button> phantomButtons = new List<Button>();
+    private List<Button> mirrorClones = new List<Button>();
     private Dictionary<Button, int> obsessiveClicks = new Dictionary<Button, int>();
 
     /// <summary>
@@ -155,11 +155,11 @@ public class RorschachTestUI : MonoBehaviour
         StopAllCoroutines();
         // A mirror clone whose coroutine was stopped mid-wait never reaches its own Destroy, so it
         // is removed here.
-        if (phantomButtons.Count > 0)
+        if (mirrorClones.Count > 0)
         {
-            foreach (var btn in phantomButtons)
+            foreach (var btn in mirrorClones)
                 Destroy(btn.gameObject);
-            phantomButtons.Clear();
+            mirrorClones.Clear();
         }
         // Click counts start over with every card and every panel reveal.
         obsessiveClicks.Clear();
@@ -285,12 +285,12 @@ public class RorschachTestUI : MonoBehaviour
         {
             // Every 3 s a single copy of the first button appears at a random spot within about
             // ±50 × ±30 of the panel centre. It is destroyed before the next one appears.
-            Button phantom = Instantiate(answerButtons[0], answersPanel.transform);
-            phantom.transform.localPosition = new Vector3(
+            Button clone = Instantiate(answerButtons[0], answersPanel.transform);
+            clone.transform.localPosition = new Vector3(
                 Random.Range(-50, 50),
                 Random.Range(-30, 30),
                 0f);
-            TextMeshProUGUI txt = phantom.GetComponentInChildren<TextMeshProUGUI>();
+            TextMeshProUGUI txt = clone.GetComponentInChildren<TextMeshProUGUI>();
             string fakeText;
             // Assumes at least six options. It re-rolls while the text is "Ничего", so at least
             // one of the first six options must differ.
@@ -300,7 +300,7 @@ public class RorschachTestUI : MonoBehaviour
                     .options[Random.Range(0, 6)].answerText;
             } while (fakeText == "Ничего");
             txt.text = fakeText;
-            phantom.onClick.AddListener(() =>
+            clone.onClick.AddListener(() =>
             {
                 // The text is matched when clicked: the first option on the current card with that
                 // label is selected.
@@ -311,10 +311,10 @@ public class RorschachTestUI : MonoBehaviour
             });
             // Tracked so ApplySabotageEffects can destroy the clone if this coroutine is stopped
             // during the wait.
-            phantomButtons.Add(phantom);
+            mirrorClones.Add(clone);
             yield return new WaitForSeconds(3f);
-            Destroy(phantom.gameObject);
-            phantomButtons.Remove(phantom);
+            Destroy(clone.gameObject);
+            mirrorClones.Remove(clone);
         }
     }
     // ------------------------------
